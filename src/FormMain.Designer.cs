@@ -213,7 +213,7 @@ namespace WindowsApp1
                 TextBox1135,
                 TextBox1136,
                 TextBox1137,
-                TextBox1137,
+                TextBox1138,
                 TextBox1139,
                 TextBox1140,
                 TextBox1141,
@@ -614,6 +614,59 @@ namespace WindowsApp1
         {
             int i = Array.IndexOf(this.TextBoxEE, Sender);
             this.UpdateEEmapFromTextbox(i);
+        }
+
+        public void UpdateEEmapFromTextbox(int i)
+        {
+            Global_variables.EEmap[i] = Conversion.Val(TextBoxEE[i].Text);
+        }
+
+        /// <summary>
+        /// Every EE element 0 (the EE map and the FMI combo boxes follow) and every configuration combo
+        /// box on its first item.
+        /// </summary>
+        public void DefaultConfig()
+        {
+            foreach (var textbox in TextBoxEE)
+                textbox.Text = "0";
+            foreach (var combobox in ConfigComboBoxes)
+                combobox.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// Gives each EE textbox the tool tip "Element N", followed by its description from
+        /// EEdescriptions.csv where the file has one.
+        /// </summary>
+        public void LoadEEdescriptions()
+        {
+            var descriptions = Functions.ReadNumberedLines(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EEdescriptions.csv"));
+            for (int i = 0; i < TextBoxEE.Length; i++)
+                ToolTip1.SetToolTip(TextBoxEE[i], "Element " + i + (descriptions.ContainsKey(i) ? ": " + descriptions[i] : ""));
+        }
+
+        /// <summary>
+        /// Shows the error string of the first channel whose chosen SPN start position and data length
+        /// run past the 64 data bits, or nothing when all fit.
+        /// </summary>
+        private void TimerConfigValidate_Tick(object sender, EventArgs e)
+        {
+            ComboBox[] startPosition = { ComboBoxA1SPNstartPosition, ComboBoxA2SPNstartPosition, ComboBoxA3SPNstartPosition, ComboBoxA4SPNstartPosition,
+                ComboBoxFrequencySPNstartPosition, ComboBoxOutput1SPNstartPosition, ComboBoxOutput2SPNstartPosition, ComboBoxBatterySPNstartPosition };
+            ComboBox[] dataLength = { ComboBoxA1SPNdataLength, ComboBoxA2SPNdataLength, ComboBoxA3SPNdataLength, ComboBoxA4SPNdataLength,
+                ComboBoxFrequencySPNdataLength, ComboBoxOutput1SPNdataLength, ComboBoxOutput2SPNdataLength, ComboBoxBatterySPNdataLength };
+            string errorText = "";
+            for (int i = 7; i >= 0; i--)
+            {
+                if (startPosition[i].SelectedItem != null && dataLength[i].SelectedItem != null &&
+                    Conversions.ToInteger(startPosition[i].SelectedItem) + Conversions.ToInteger(dataLength[i].SelectedItem) - 1 > 64)
+                    errorText = Global_variables.ConfigErrorString[i];
+            }
+            LabelConfigError.Text = errorText;
+        }
+
+        private void LinkLabelECOMdriver_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            System.Diagnostics.Process.Start(Conversions.ToString(e.Link.LinkData));
         }
     }
 }

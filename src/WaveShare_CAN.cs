@@ -10,7 +10,7 @@ using WindowsApp1.My;
 namespace WindowsApp1 {
    [StandardModule]
    internal sealed class WaveShare_CAN {
-      private static long RxTimeOffsetMs;
+      internal static long RxTimeOffsetMs;
       private static string CANbaudRate;
       private static long RXarbID;
       private static long rxPGN;
@@ -334,7 +334,7 @@ namespace WindowsApp1 {
             if (Global_variables.FIFOCANrxInPointer > Global_variables.FIFOCANrxOutPointer) {
                 checked { Global_variables.FIFOlevel = Global_variables.FIFOCANrxInPointer - Global_variables.FIFOCANrxOutPointer; }
             } else if (Global_variables.FIFOCANrxInPointer < Global_variables.FIFOCANrxOutPointer) {
-                checked { Global_variables.FIFOlevel = 1000 - Global_variables.FIFOCANrxOutPointer + Global_variables.FIFOCANrxInPointer; }
+                checked { Global_variables.FIFOlevel = 1001 - Global_variables.FIFOCANrxOutPointer + Global_variables.FIFOCANrxInPointer; }
             } else {
                 Global_variables.FIFOlevel = 0;
             }
