@@ -2,6 +2,7 @@ using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -154,11 +155,14 @@ public partial class FormMain : Form
             tabControl.TabPages.Add(channel, channel);
             tabControl.TabPages[channel].Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true });
         }
-        foreach (PropertyInfo property in GetType().GetProperties(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            InitializeChannelControl(tabControl, property.Name, property.PropertyType, value => property.SetValue(this, value));
-        foreach (FieldInfo field in GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            if (field.GetValue(this) == null && !field.Name.StartsWith("<"))
-                InitializeChannelControl(tabControl, field.Name, field.FieldType, value => field.SetValue(this, value));
+        const BindingFlags members = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        var channelControls = GetType().GetProperties(members)
+            .Select(property => (property.Name, property.PropertyType, (Action<Control>)(value => property.SetValue(this, value))))
+            .Concat(GetType().GetFields(members).Where(field => field.GetValue(this) == null && !field.Name.StartsWith("<"))
+                .Select(field => (field.Name, field.FieldType, (Action<Control>)(value => field.SetValue(this, value)))));
+        // the EE textboxes first, in element order
+        foreach (var (name, type, setMember) in channelControls.OrderBy(member => member.Item2 == typeof(TextBox) ? int.Parse(member.Item1.Substring(7)) : int.MaxValue))
+            InitializeChannelControl(tabControl, name, type, setMember);
         ListBoxCANrx = new ListBox { Dock = DockStyle.Fill, Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 9) };
         Diagnostics = new TabPage("Diagnostics");
         Diagnostics.Controls.Add(ListBoxCANrx);
