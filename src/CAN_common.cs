@@ -49,8 +49,13 @@ namespace WindowsApp1 {
 
       /// <summary>
       /// Lists the frame held in the CANrx fields on the Diagnostics tab; the last 1000 lines stay.
+      /// Nothing is listed when CANrxValid says that no frame was taken (a drain loop that a nested
+      /// one emptied while it pumped messages).
       /// </summary>
       public static void ProcessCANrx() {
+         if (Global_variables.CANrxValid == 0) {
+            return;
+         }
          ListBox listBoxCANrx = MyProject.Forms.FormMain.ListBoxCANrx;
          string data = "";
          for (int i = 0; i < Global_variables.CANrxDataLength; i++) {

@@ -50,6 +50,7 @@ namespace WindowsApp1 {
             Global_variables.CANrxSourceAddress = (byte)(id & 255);
             Global_variables.CANrxPacketType = "EXTENDED";
             Global_variables.CANrxDataLength = length;
+            Global_variables.CANrxValid = 255;
             Global_variables.CANrxTimeStamp = (long)DateTime.Now.TimeOfDay.TotalMilliseconds - WaveShare_CAN.RxTimeOffsetMs;
             checked { Global_variables.CANrxPacketCount++; }
             if (Global_variables.InProgramMode) {
