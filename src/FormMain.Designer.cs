@@ -655,11 +655,14 @@ namespace WindowsApp1
             ComboBox[] dataLength = { ComboBoxA1SPNdataLength, ComboBoxA2SPNdataLength, ComboBoxA3SPNdataLength, ComboBoxA4SPNdataLength,
                 ComboBoxFrequencySPNdataLength, ComboBoxOutput1SPNdataLength, ComboBoxOutput2SPNdataLength, ComboBoxBatterySPNdataLength };
             string errorText = "";
-            for (int i = 7; i >= 0; i--)
+            for (int i = 0; i <= 7; i++)
             {
                 if (startPosition[i].SelectedItem != null && dataLength[i].SelectedItem != null &&
                     Conversions.ToInteger(startPosition[i].SelectedItem) + Conversions.ToInteger(dataLength[i].SelectedItem) - 1 > 64)
+                {
                     errorText = Global_variables.ConfigErrorString[i];
+                    break;
+                }
             }
             LabelConfigError.Text = errorText;
         }

@@ -21,9 +21,6 @@ namespace System.IO.Ports {
       private Thread Reader;
       private readonly List<byte> Received = new List<byte>();
 
-      public SerialPort() {
-      }
-
       public SerialPort(IContainer container) {
          container.Add(this);
       }
