@@ -119,6 +119,7 @@ namespace WindowsApp1 {
             WaveShareTXdata[16] = 0;
             WaveShareTXdata[17] = 0;
             WaveShareTXdata[18] = 0;
+            WaveShareTXmessage();
             serialPort1 = null;
             Functions.DelayMs(100);
             // Stores the milliseconds since midnight at open time. Rx timestamps are measured from

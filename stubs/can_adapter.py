@@ -38,7 +38,7 @@ def decode(frame):
     if KIND == 'waveshare':
         good = frame[1] == 0x55 and sum(frame[2:19]) & 255 == frame[19]
         if frame[2] == 2:
-            text = 'setup: rate code %d, mode %d' % (frame[3], frame[4])
+            text = 'setup: byte 3 = %d, byte 4 = %d' % (frame[3], frame[4])
         else:
             text = 'frame: ID %08X data %s' % (int.from_bytes(frame[5:9], 'little'), frame[10:10 + frame[9]].hex(' '))
     else:
