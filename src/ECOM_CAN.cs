@@ -52,7 +52,7 @@ namespace WindowsApp1 {
             Global_variables.CANrxDataLength = length;
             Global_variables.CANrxValid = 255;
             Global_variables.CANrxTimeStamp = (long)DateTime.Now.TimeOfDay.TotalMilliseconds - WaveShare_CAN.RxTimeOffsetMs;
-            checked { Global_variables.CANrxPacketCount++; }
+            Global_variables.CANrxPacketCount++;
             if (Global_variables.InProgramMode) {
                Bootloader.ProgramModeCANrx();
             } else {

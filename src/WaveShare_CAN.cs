@@ -55,16 +55,13 @@ namespace WindowsApp1 {
                serialPort1.Open();
             }
 
-            checked { WaveShareTXdata[0] = (byte)170; }
-
-            checked { WaveShareTXdata[1] = (byte)85; }
-
+            WaveShareTXdata[0] = 170;
+            WaveShareTXdata[1] = 85;
             WaveShareTXdata[2] = 2;
             CANbaudRate = Interaction.GetSetting("SenderCAN Plus config", "Settings", "CAN Baud Rate", "250K");
-            string text = CANbaudRate;
             // Maps the saved rate text to the adapter's rate code. Any other text ends the
             // application.
-            switch (text) {
+            switch (CANbaudRate) {
                case "125K":
                   WaveShareTXdata[3] = 7;
                   break;
@@ -98,10 +95,8 @@ namespace WindowsApp1 {
             WaveShareTXdata[17] = 0;
             WaveShareTXdata[18] = 0;
             WaveShareTXmessage();
-            checked { WaveShareTXdata[0] = (byte)170; }
-
-            checked { WaveShareTXdata[1] = (byte)85; }
-
+            WaveShareTXdata[0] = 170;
+            WaveShareTXdata[1] = 85;
             WaveShareTXdata[2] = 2;
             WaveShareTXdata[3] = 5;
             WaveShareTXdata[4] = 1;
@@ -120,17 +115,13 @@ namespace WindowsApp1 {
             WaveShareTXdata[17] = 0;
             WaveShareTXdata[18] = 0;
             WaveShareTXmessage();
-            serialPort1 = null;
             Functions.DelayMs(100);
             // Stores the milliseconds since midnight at open time. Rx timestamps are measured from
             // this point.
-            checked { RxTimeOffsetMs = unchecked(DateTime.Now.Hour * 3600000); }
-
-            checked { RxTimeOffsetMs += unchecked(DateTime.Now.Minute * 60000); }
-
-            checked { RxTimeOffsetMs += unchecked(DateTime.Now.Second * 1000); }
-
-            checked { RxTimeOffsetMs += DateTime.Now.Millisecond; }
+            RxTimeOffsetMs = DateTime.Now.Hour * 3600000;
+            RxTimeOffsetMs += DateTime.Now.Minute * 60000;
+            RxTimeOffsetMs += DateTime.Now.Second * 1000;
+            RxTimeOffsetMs += DateTime.Now.Millisecond;
 
             // This is set only if everything above succeeded. Any exception is discarded and
             // COMstatus stays as it was.
@@ -146,31 +137,29 @@ namespace WindowsApp1 {
       /// For example, the rate frame 2,5,2 and then zeros gives 9.
       /// </summary>
       private static void WaveShareTXmessage() {
-         int num = 0;
-         int num2 = 2;
+         int sum = 0;
+         int i = 2;
          do {
-            checked { num = (int)unchecked(num + WaveShareTXdata[num2]); }
-
-            checked { num2++; }
+            sum += WaveShareTXdata[i];
+            i++;
          }
-         while (num2 <= 18);
+         while (i <= 18);
 
-         WaveShareTXdata[19] = checked((byte)unchecked(num & 255));
+         WaveShareTXdata[19] = (byte)(sum & 255);
          SerialPort serialPort1 = MyProject.Forms.FormMain.SerialPort1;
          if (serialPort1.IsOpen) {
             // Only 20 bytes go out (header, 17 body bytes, checksum). Index 20 is never sent.
             serialPort1.Write(WaveShareTXdata, 0, 20);
          }
 
-         serialPort1 = null;
          // This busy loop pumps the message queue 5000 times. It gives the adapter time between
          // frames while keeping the UI responsive.
-         num2 = 1;
+         i = 1;
          do {
             Application.DoEvents();
-            checked { num2++; }
+            i++;
          }
-         while (num2 <= 5000);
+         while (i <= 5000);
       }
 
       public static void CloseCANcomsWaveShare() {
@@ -179,7 +168,6 @@ namespace WindowsApp1 {
             serialPort1.Close();
          }
 
-         serialPort1 = null;
          Functions.DelayMs(100);
          Global_variables.COMstatus = false;
       }
@@ -204,18 +192,16 @@ namespace WindowsApp1 {
       /// CANtxPGN are sent: byte 6 holds the low byte and byte 7 holds the next byte.
       /// </summary>
       public static void TransmitSingleCANmessageWaveShareExtended() {
-        checked { WaveShareTXdata[0] = (byte)170; }
-
-        checked { WaveShareTXdata[1] = (byte)85; }
-
+        WaveShareTXdata[0] = 170;
+        WaveShareTXdata[1] = 85;
         WaveShareTXdata[2] = 1;
         WaveShareTXdata[3] = 2;
         WaveShareTXdata[4] = 1;
         WaveShareTXdata[5] = Global_variables.CANtxSourceAddress;
-        checked { WaveShareTXdata[6] = (byte)unchecked(Global_variables.CANtxPGN & 255L); }
+        WaveShareTXdata[6] = (byte)(Global_variables.CANtxPGN & 255L);
 
         // (PGN & 0xFF00) / 256 is the second byte. For example, 0x04F0 gives 0x04.
-        WaveShareTXdata[7] = checked((byte)unchecked(Math.Round((double)(long)(unchecked(Global_variables.CANtxPGN & 65280L) / 256.0))));
+        WaveShareTXdata[7] = (byte)((Global_variables.CANtxPGN & 65280L) / 256);
         WaveShareTXdata[8] = Global_variables.CANtxPriority;
         WaveShareTXdata[9] = Global_variables.CANtxDataLength;
         WaveShareTXdata[10] = Global_variables.CANtxData[0];
@@ -235,23 +221,17 @@ namespace WindowsApp1 {
       /// the FIFO. The 29-bit ID sits little-endian in bytes 5 to 8.
       /// </summary>
       public static void ExtractRXcanDataWaveShare() {
-        checked { RXarbID = Global_variables.WsRXbuffer[8]; }
-
-        checked { RXarbID *= 256L; }
-
-        checked { RXarbID += Global_variables.WsRXbuffer[7]; }
-
-        checked { RXarbID *= 256L; }
-
-        checked { RXarbID += Global_variables.WsRXbuffer[6]; }
-
-        checked { RXarbID *= 256L; }
-
-        checked { RXarbID += Global_variables.WsRXbuffer[5]; }
+        RXarbID = Global_variables.WsRXbuffer[8];
+        RXarbID *= 256L;
+        RXarbID += Global_variables.WsRXbuffer[7];
+        RXarbID *= 256L;
+        RXarbID += Global_variables.WsRXbuffer[6];
+        RXarbID *= 256L;
+        RXarbID += Global_variables.WsRXbuffer[5];
 
         // The PGN is bits 8 to 24 of the ID. For example, bytes 5..8 = 00 F0 04 18 give ID
         // 0x1804F000, which masks to 0x0004F000 and divides by 256 to PGN 0x04F0.
-        checked { rxPGN = checked((long)unchecked(Math.Round((double)(RXarbID & 33554176L) / 256.0))); }
+        rxPGN = (RXarbID & 33554176L) / 256;
 
         // Priority is the whole top byte of the ID and is not shifted. Source address is the
         // lowest byte.
@@ -269,19 +249,19 @@ namespace WindowsApp1 {
         int num = 1;
         do {
             if (num > rxDataLength) {
-                checked { RXdata[num - 1] = byte.MaxValue; }
+                RXdata[num - 1] = byte.MaxValue;
             } else {
-                checked { RXdata[num - 1] = Global_variables.WsRXbuffer[num + 9]; }
+                RXdata[num - 1] = Global_variables.WsRXbuffer[num + 9];
             }
 
-            checked { num++; }
+            num++;
         }
         while (num <= 8);
         // The timestamp is the milliseconds since midnight minus the offset taken at open time.
-        checked { rxTimeStamp = checked(checked(checked((long)unchecked(DateTime.Now.Hour * 3600000) + (long)(DateTime.Now.Minute * 60000)) + DateTime.Now.Second * 1000) + DateTime.Now.Millisecond - RxTimeOffsetMs); }
+        rxTimeStamp = (long)DateTime.Now.Hour * 3600000 + DateTime.Now.Minute * 60000 + DateTime.Now.Second * 1000 + DateTime.Now.Millisecond - RxTimeOffsetMs;
 
         CanRXfifoPushWaveShare();
-        checked { PushCount++; }
+        PushCount++;
       }
 
       /// <summary>
@@ -292,8 +272,8 @@ namespace WindowsApp1 {
         while (Global_variables.FIFOCANrxInPointer != Global_variables.FIFOCANrxOutPointer) {
             Application.DoEvents();
             CanRXfifoPullWaveShare();
-            checked { PullCount++; }
-            checked { Global_variables.CANrxPacketCount++; }
+            PullCount++;
+            Global_variables.CANrxPacketCount++;
             if (Global_variables.InProgramMode) {
                Bootloader.ProgramModeCANrx();
             } else {
@@ -319,23 +299,23 @@ namespace WindowsApp1 {
             int num = 0;
             do {
                Global_variables.FIFOCANrxData[Global_variables.FIFOCANrxInPointer, num] = RXdata[num];
-               checked { num++; }
+               num++;
             }
             while (num <= 7);
             Global_variables.FIFOCANrxStatus[Global_variables.FIFOCANrxInPointer] = rxStatus;
             Global_variables.FIFOCANrxTimeStamp[Global_variables.FIFOCANrxInPointer] = rxTimeStamp;
             // Indices run 0 to 1000 inclusive and wrap only after passing 1000. The pull side must
             // use the same limit.
-            checked { Global_variables.FIFOCANrxInPointer++; }
+            Global_variables.FIFOCANrxInPointer++;
 
             if (Global_variables.FIFOCANrxInPointer > 1000) {
                Global_variables.FIFOCANrxInPointer = 0;
             }
 
             if (Global_variables.FIFOCANrxInPointer > Global_variables.FIFOCANrxOutPointer) {
-                checked { Global_variables.FIFOlevel = Global_variables.FIFOCANrxInPointer - Global_variables.FIFOCANrxOutPointer; }
+                Global_variables.FIFOlevel = Global_variables.FIFOCANrxInPointer - Global_variables.FIFOCANrxOutPointer;
             } else if (Global_variables.FIFOCANrxInPointer < Global_variables.FIFOCANrxOutPointer) {
-                checked { Global_variables.FIFOlevel = 1001 - Global_variables.FIFOCANrxOutPointer + Global_variables.FIFOCANrxInPointer; }
+                Global_variables.FIFOlevel = 1001 - Global_variables.FIFOCANrxOutPointer + Global_variables.FIFOCANrxInPointer;
             } else {
                 Global_variables.FIFOlevel = 0;
             }
@@ -357,7 +337,7 @@ namespace WindowsApp1 {
       /// 255 when a frame was copied and 0 otherwise.
       /// </summary>
       public static void CanRXfifoPullWaveShare() {
-        if (!(Global_variables.FIFOCANrxInPointer == Global_variables.FIFOCANrxOutPointer) & !PelriNixCAN.FifoWriteInProgress) {
+        if (Global_variables.FIFOCANrxInPointer != Global_variables.FIFOCANrxOutPointer & !PelriNixCAN.FifoWriteInProgress) {
             Global_variables.CANrxARBID = Global_variables.FIFOCANrxARBID[Global_variables.FIFOCANrxOutPointer];
             Global_variables.CANrxPGN = Global_variables.FIFOCANrxPGN[Global_variables.FIFOCANrxOutPointer];
             Global_variables.CANrxPriority = Global_variables.FIFOCANrxPriority[Global_variables.FIFOCANrxOutPointer];
@@ -372,12 +352,12 @@ namespace WindowsApp1 {
             int num = 0;
             do {
                 Global_variables.CANrxData[num] = Global_variables.FIFOCANrxData[Global_variables.FIFOCANrxOutPointer, num];
-                checked { num++; }
+                num++;
             }
             while (num <= 7);
             Global_variables.CANrxStatus = Global_variables.FIFOCANrxStatus[Global_variables.FIFOCANrxOutPointer];
             Global_variables.CANrxTimeStamp = Global_variables.FIFOCANrxTimeStamp[Global_variables.FIFOCANrxOutPointer];
-            checked { Global_variables.FIFOCANrxOutPointer++; }
+            Global_variables.FIFOCANrxOutPointer++;
 
             if (Global_variables.FIFOCANrxOutPointer > 1000) {
                Global_variables.FIFOCANrxOutPointer = 0;
