@@ -73,8 +73,7 @@ namespace WindowsApp1
         private void FormMain_Load(object sender, EventArgs e)
         {
             // create an array of textboxes for EEmap table - this array is indexed by element
-            var mainForm = this;
-            mainForm.TextBoxEE = new TextBox[]
+            TextBoxEE = new TextBox[]
             {
                 TextBox1,
                 TextBox2,
@@ -405,71 +404,70 @@ namespace WindowsApp1
                 TextBox9000,
                 TextBox9001
             };
-            foreach (var textbox in mainForm.TextBoxEE)
+            foreach (var textbox in TextBoxEE)
             {
                 textbox.TextChanged += new EventHandler(this.TextboxEE_textChanged);
             }
 
             // average combo boxes
-            mainForm = this;
-            mainForm.ComboBoxAverageCH1.Items.Add("No averaging");
+            ComboBoxAverageCH1.Items.Add("No averaging");
             ComboBoxAverageCH1.Items.Add("Median only");
             ComboBoxAverageCH1.Items.Add("EMA only");
             ComboBoxAverageCH1.Items.Add("Median and EMA");
-            mainForm.ComboBoxAverageCH2.Items.Add("No averaging");
+            ComboBoxAverageCH2.Items.Add("No averaging");
             ComboBoxAverageCH2.Items.Add("Median only");
             ComboBoxAverageCH2.Items.Add("EMA only");
             ComboBoxAverageCH2.Items.Add("Median and EMA");
-            mainForm.ComboBoxAverageCH3.Items.Add("No averaging");
+            ComboBoxAverageCH3.Items.Add("No averaging");
             ComboBoxAverageCH3.Items.Add("Median only");
             ComboBoxAverageCH3.Items.Add("EMA only");
             ComboBoxAverageCH3.Items.Add("Median and EMA");
-            mainForm.ComboBoxAverageCH4.Items.Add("No averaging");
+            ComboBoxAverageCH4.Items.Add("No averaging");
             ComboBoxAverageCH4.Items.Add("Median only");
             ComboBoxAverageCH4.Items.Add("EMA only");
             ComboBoxAverageCH4.Items.Add("Median and EMA");
-            mainForm.ComboBoxTerminator.Items.Add("OFF");
+            ComboBoxTerminator.Items.Add("OFF");
             ComboBoxTerminator.Items.Add("ON");
-            for (int i = 2, loopTo = 12; i <= loopTo; i++)
+            for (int i = 2; i <= 12; i++)
             {
-                mainForm.ComboBoxA1tableLength.Items.Add(i);
-                mainForm.ComboBoxA2tableLength.Items.Add(i);
-                mainForm.ComboBoxA3tableLength.Items.Add(i);
-                mainForm.ComboBoxA4tableLength.Items.Add(i);
+                ComboBoxA1tableLength.Items.Add(i);
+                ComboBoxA2tableLength.Items.Add(i);
+                ComboBoxA3tableLength.Items.Add(i);
+                ComboBoxA4tableLength.Items.Add(i);
             }
 
-            for (int i = 0, loopTo1 = 7; i <= loopTo1; i++)
+            for (int i = 0; i <= 7; i++)
             {
-                mainForm.ComboBoxA1PGNpriority.Items.Add(i);
-                mainForm.ComboBoxA2PGNpriority.Items.Add(i);
-                mainForm.ComboBoxA3PGNpriority.Items.Add(i);
-                mainForm.ComboBoxA4PGNpriority.Items.Add(i);
-                mainForm.ComboBoxFrequencyPGNpriority.Items.Add(i);
-                mainForm.ComboBoxBatteryPGNpriority.Items.Add(i);
+                ComboBoxA1PGNpriority.Items.Add(i);
+                ComboBoxA2PGNpriority.Items.Add(i);
+                ComboBoxA3PGNpriority.Items.Add(i);
+                ComboBoxA4PGNpriority.Items.Add(i);
+                ComboBoxFrequencyPGNpriority.Items.Add(i);
+                ComboBoxBatteryPGNpriority.Items.Add(i);
             }
 
-            for (int i = 1, loopTo2 = 64; i <= loopTo2; i++)
+            for (int i = 1; i <= 64; i++)
             {
-                mainForm.ComboBoxA1SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxA2SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxA3SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxA4SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxFrequencySPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxOutput1SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxOutput2SPNstartPosition.Items.Add(i);
-                mainForm.ComboBoxBatterySPNstartPosition.Items.Add(i);
+                ComboBoxA1SPNstartPosition.Items.Add(i);
+                ComboBoxA2SPNstartPosition.Items.Add(i);
+                ComboBoxA3SPNstartPosition.Items.Add(i);
+                ComboBoxA4SPNstartPosition.Items.Add(i);
+                ComboBoxFrequencySPNstartPosition.Items.Add(i);
+                ComboBoxOutput1SPNstartPosition.Items.Add(i);
+                ComboBoxOutput2SPNstartPosition.Items.Add(i);
+                ComboBoxBatterySPNstartPosition.Items.Add(i);
             }
 
-            for (int i = 1, loopTo3 = 32; i <= loopTo3; i++)
+            for (int i = 1; i <= 32; i++)
             {
-                mainForm.ComboBoxA1SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxA2SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxA3SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxA4SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxFrequencySPNdataLength.Items.Add(i);
-                mainForm.ComboBoxOutput1SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxOutput2SPNdataLength.Items.Add(i);
-                mainForm.ComboBoxBatterySPNdataLength.Items.Add(i);
+                ComboBoxA1SPNdataLength.Items.Add(i);
+                ComboBoxA2SPNdataLength.Items.Add(i);
+                ComboBoxA3SPNdataLength.Items.Add(i);
+                ComboBoxA4SPNdataLength.Items.Add(i);
+                ComboBoxFrequencySPNdataLength.Items.Add(i);
+                ComboBoxOutput1SPNdataLength.Items.Add(i);
+                ComboBoxOutput2SPNdataLength.Items.Add(i);
+                ComboBoxBatterySPNdataLength.Items.Add(i);
             }
 
             ComboBoxExEngRunSource.Items.Add("Disabled");
@@ -493,33 +491,33 @@ namespace WindowsApp1
             ComboBoxExMachineHoursConfig.Items.Add("Analog 2 as digital");
             ComboBoxExMachineHoursConfig.Items.Add("Analog 3 as digital");
             ComboBoxExMachineHoursConfig.Items.Add("Analog 4 as digital");
-            for (int i = 0, loopTo4 = 250; i <= loopTo4; i++)
+            for (int i = 0; i <= 250; i++)
             {
-                mainForm.ComboBoxAlarmHoldOff.Items.Add(i);
-                mainForm.ComboBoxA1WarnShut1delay.Items.Add(i);
-                mainForm.ComboBoxA1WarnShut2delay.Items.Add(i);
-                mainForm.ComboBoxA2WarnShut1Delay.Items.Add(i);
-                mainForm.ComboBoxA2WarnShut2delay.Items.Add(i);
-                mainForm.ComboBoxA3WarnShut1Delay.Items.Add(i);
-                mainForm.ComboBoxA3WarnShut2Delay.Items.Add(i);
-                mainForm.ComboBoxA4WarnShut1Delay.Items.Add(i);
-                mainForm.ComboBoxA4WarnShut2Delay.Items.Add(i);
-                mainForm.ComboBoxBattWarnShut1Delay.Items.Add(i);
-                mainForm.ComboBoxBattWarnShut2Delay.Items.Add(i);
-                mainForm.ComboBoxFreqWarnShut1Delay.Items.Add(i);
-                mainForm.ComboBoxFreqWarnShut2Delay.Items.Add(i);
+                ComboBoxAlarmHoldOff.Items.Add(i);
+                ComboBoxA1WarnShut1delay.Items.Add(i);
+                ComboBoxA1WarnShut2delay.Items.Add(i);
+                ComboBoxA2WarnShut1Delay.Items.Add(i);
+                ComboBoxA2WarnShut2delay.Items.Add(i);
+                ComboBoxA3WarnShut1Delay.Items.Add(i);
+                ComboBoxA3WarnShut2Delay.Items.Add(i);
+                ComboBoxA4WarnShut1Delay.Items.Add(i);
+                ComboBoxA4WarnShut2Delay.Items.Add(i);
+                ComboBoxBattWarnShut1Delay.Items.Add(i);
+                ComboBoxBattWarnShut2Delay.Items.Add(i);
+                ComboBoxFreqWarnShut1Delay.Items.Add(i);
+                ComboBoxFreqWarnShut2Delay.Items.Add(i);
             }
 
             Global_variables.SetupFMIdescriptions();
-            mainForm.ComboBoxFMI = new ComboBox[] { ComboBox1, ComboBox2, ComboBox3, ComboBox4, ComboBox5, ComboBox6, ComboBox7, ComboBox8, ComboBox9, ComboBox10, ComboBox11, ComboBox12 };
-            foreach (var combobox in mainForm.ComboBoxFMI)
+            ComboBoxFMI = new ComboBox[] { ComboBox1, ComboBox2, ComboBox3, ComboBox4, ComboBox5, ComboBox6, ComboBox7, ComboBox8, ComboBox9, ComboBox10, ComboBox11, ComboBox12 };
+            foreach (var combobox in ComboBoxFMI)
             {
-                for (int i = 0, loopTo5 = 31; i <= loopTo5; i++)
+                for (int i = 0; i <= 31; i++)
                     combobox.Items.Add(Global_variables.FMIdescription[i]);
                 combobox.SelectedIndexChanged += new EventHandler(this.ComboBoxFMI_selectedIndexChanged);
             }
 
-            mainForm.TextBoxFMI = new TextBox[]
+            TextBoxFMI = new TextBox[]
             {
                 TextBox46,
                 TextBox50,
@@ -534,14 +532,14 @@ namespace WindowsApp1
                 TextBox8004,
                 TextBox8008
             };
-            foreach (var textbox in mainForm.TextBoxFMI)
+            foreach (var textbox in TextBoxFMI)
             {
                 textbox.TextChanged += new EventHandler(this.TextBoxFMI_textChanged);
                 textbox.Visible = false;
             }
 
-            mainForm.LabelSwitchInactive = new Label[] { Label128, Label130, Label132, Label134 };
-            mainForm.LabelSwitchActive = new Label[] { Label129, Label131, Label133, Label135 };
+            LabelSwitchInactive = new Label[] { Label128, Label130, Label132, Label134 };
+            LabelSwitchActive = new Label[] { Label129, Label131, Label133, Label135 };
 
             // initialise values
             Global_variables.TPstate = 0;
