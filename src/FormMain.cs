@@ -352,7 +352,7 @@ public partial class FormMain : Form
             int CRC;
             int J;
 
-            if (Operators.CompareString(Global_variables.InterfaceType, "MurphyUK", false) == 0)
+            if (Global_variables.InterfaceType == "MurphyUK")
             {
                 // The loop runs only while at least one whole packet of RXpacketLength bytes is
                 // waiting, so a partial packet stays in the port buffer until more data arrives.
@@ -379,7 +379,7 @@ public partial class FormMain : Form
                     }
                 }
             }
-            else if (Operators.CompareString(Global_variables.InterfaceType, "WaveShare", false) == 0)
+            else if (Global_variables.InterfaceType == "WaveShare")
             {
                 // This adapter's frames are fixed at 20 bytes, so reading starts only once 20 or
                 // more bytes are waiting.
